@@ -39,9 +39,8 @@ namespace Foundry.IntegrationGateway.Components.XQueryTransform
 
 		protected override void Stop()
 		{
-			// The writer is disposed before the reader.
-			_toMq.Dispose();
 			_fromMq.Dispose();
+			_toMq.Dispose();
 		}
 
 	}
